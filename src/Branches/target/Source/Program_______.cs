@@ -389,7 +389,7 @@ namespace YmSendFile
 
             //	データテーブルの設定
             DSet = new DataSet();
-            String xmlFile = this.ExeFolder + @"\送信ファイル情報.xml";
+            String xmlFile = Path.Combine(this.ExeFolder, "送信ファイル情報.xml");
             XmlFile = xmlFile;
             if (File.Exists(xmlFile)) {
                 try
@@ -593,7 +593,7 @@ namespace YmSendFile
                     SoFInfo.FilePath = sendFile;
                     if (String.IsNullOrEmpty(Path.GetDirectoryName(sendFile))) {
                         // フルパスが無ければ実行ﾌｧｲﾙﾌｫﾙﾀﾞから取得する
-                        SoFInfo.FilePath = this.ExeFolder + "\\" + SoFInfo.FilePath;
+                        SoFInfo.FilePath = Path.Combine(this.ExeFolder, SoFInfo.FilePath);
                     }
                     String bhtFileName = DTable.Rows[RecNum].ItemArray[1].ToString();
                     SoFInfo.BhtFileName = bhtFileName;
