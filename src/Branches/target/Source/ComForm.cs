@@ -288,7 +288,6 @@ namespace YmSendFile
             byte[] data = File.ReadAllBytes(info.FilePath);
             List<byte[]> block = new List<byte[]>();
             String heading = info.BhtFileName.PadRight(12);
-            block.Add(null);
             if (info.FldCount > 0)
             {
                 //	ﾃﾞｰﾀﾌｧｲﾙ：1ﾚｺｰﾄﾞ(CR+LFを除く)を1ﾃｷｽﾄ
@@ -317,9 +316,9 @@ namespace YmSendFile
                     }
                     block.Add(ブロック(STX, text));
                 }
-                heading += (block.Count - 1).ToString("D5");
+                heading += block.Count.ToString("D5");
             }
-            block[0] = ブロック(SOH, Encoding.ASCII.GetBytes(heading));
+            block.Insert(0, ブロック(SOH, Encoding.ASCII.GetBytes(heading)));
             return block;
         }
 

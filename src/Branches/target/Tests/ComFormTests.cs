@@ -35,19 +35,22 @@ namespace YmSendFile.Tests
         }
 
         [Fact]
-        public void 送信はデータファイルとプログラムファイルをBHTへ送る()
+        public void 送信はデータファイルとプログラムファイルとフォントファイルをBHTへ送る()
         {
             string dat = Path.Combine(Folder, "MASTER.DAT"), pd4 = Path.Combine(Folder, "PROG.PD4");
+            string fn3 = Path.Combine(Folder, "KANJI.FN3");
             File.WriteAllText(dat, "A0000001Item One  00100\r\nA0000002Item Two  00200\r\nA0000003Item Three00300\r\n");
             string program = string.Concat(Enumerable.Range(0, 20).Select(i => "LINE " + i + "\r\n"));
             File.WriteAllText(pd4, program);
-            foreach (string name in new[] { "MASTER.DAT", "PROG.PD4" }) File.Delete(Path.Combine(BhtDir, name));
-            一覧作成(new[] { dat, "MASTER.DAT", "8,10,5" }, new[] { pd4, "PROG.PD4", "" });
+            File.WriteAllText(fn3, program);
+            foreach (string name in new[] { "MASTER.DAT", "PROG.PD4", "KANJI.FN3" }) File.Delete(Path.Combine(BhtDir, name));
+            一覧作成(new[] { dat, "MASTER.DAT", "8,10,5" }, new[] { pd4, "PROG.PD4", "" }, new[] { fn3, "KANJI.FN3", "" });
 
             Assert.Equal("全ての送信ファイルを送信しました", 送信("/dev/ttyUSB0"));
 
             Assert.Equal(File.ReadAllBytes(dat), File.ReadAllBytes(Path.Combine(BhtDir, "MASTER.DAT")));
             Assert.Equal(program.PadRight(256, '0'), File.ReadAllText(Path.Combine(BhtDir, "PROG.PD4")));
+            Assert.Equal(program.PadRight(260, '0'), File.ReadAllText(Path.Combine(BhtDir, "KANJI.FN3")));
         }
 
         [Fact]
@@ -57,7 +60,7 @@ namespace YmSendFile.Tests
             一覧作成(new[] { missing, "NONE.DAT", "8" });
 
             Assert.Equal("送信ファイル「" + missing + "」がありません",
-                送信("/dev/ttyUSB0", comForm => Assert.True(false, "ComForm が開きました")));
+                送信("/dev/ttyUSB0", comForm => Assert.Fail("ComForm が開きました")));
         }
 
         [Fact]
