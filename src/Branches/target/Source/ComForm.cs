@@ -237,7 +237,7 @@ namespace YmSendFile
                         this.RetryCount = 0;
                         this.Stat = YmStat.S13;
                     }
-                    else if (Environment.TickCount - this.SendTime >= 3000)
+                    else if (時間切れ())
                     {
                         if (this.RetryCount < 10) this.Stat = YmStat.S11;
                         else 送信失敗("BHTから応答がありません");
@@ -257,7 +257,7 @@ namespace YmSendFile
                         this.RetryCount = 0;
                         this.Stat = (this.BlockNo < this.Block.Count) ? YmStat.S13 : YmStat.S15;
                     }
-                    else if (answer >= 0 || Environment.TickCount - this.SendTime >= 3000)
+                    else if (answer >= 0 || 時間切れ())
                     {
                         this.RetryCount++;
                         if (this.RetryCount < 10) this.Stat = YmStat.S13;
@@ -270,7 +270,7 @@ namespace YmSendFile
                     break;
                 case YmStat.S16:
                     if (受信() == ACK) this.Stat = YmStat.S10;
-                    else if (Environment.TickCount - this.SendTime >= 3000)
+                    else if (時間切れ())
                     {
                         送信失敗("BHTから応答がありません");
                     }
@@ -341,6 +341,14 @@ namespace YmSendFile
         {
             this.ComPort.Write(buffer, 0, buffer.Length);
             this.SendTime = Environment.TickCount;
+        }
+
+        /// <summary>
+        /// 送信から3秒経っても応答が無いか
+        /// </summary>
+        private Boolean 時間切れ()
+        {
+            return Environment.TickCount - this.SendTime >= 3000;
         }
 
         /// <summary>
