@@ -513,7 +513,7 @@ namespace YmSendFile
         private void 変更Btn_Click(object sender, System.EventArgs e)
         {
             if (DTable.Rows.Count >= 1) {
-                Int32 rowIndex = dataGridView1.CurrentRow.Index;
+                Int32 rowIndex = DTable.Rows.IndexOf(((DataRowView)dataGridView1.CurrentRow.DataBoundItem).Row);
                 Field[0] = DTable.Rows[rowIndex].ItemArray[0].ToString();
                 Field[1] = DTable.Rows[rowIndex].ItemArray[1].ToString();
                 Field[2] = DTable.Rows[rowIndex].ItemArray[2].ToString();
@@ -548,7 +548,7 @@ namespace YmSendFile
         {
             if (DTable.Rows.Count >= 1 && dataGridView1.RowCount >= 1)
             {
-                Int32 rowIndex = dataGridView1.CurrentRow.Index;
+                Int32 rowIndex = DTable.Rows.IndexOf(((DataRowView)dataGridView1.CurrentRow.DataBoundItem).Row);
                 if (rowIndex >= 0) {
                     if (MessageBox.Show(
                         "指定レコードを削除してもいいですか？", "レコード削除",

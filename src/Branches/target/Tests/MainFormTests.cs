@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Windows.Forms;
@@ -60,14 +62,15 @@ namespace YmSendFile.Tests
         }
 
         [Fact]
-        public void 変更は選択行を画面に出しOKで上書きして保存する()
+        public void 変更は並べ替えた一覧でも選択行を画面に出しOKで上書きして保存する()
         {
             一覧作成(new[] { "/tmp/a.dat", "A.DAT", "8" }, new[] { "/tmp/b.dat", "B.DAT", "4,4" });
 
             起動(main =>
             {
                 DataGridView grid = 部品<DataGridView>(main, "dataGridView1");
-                grid.CurrentCell = grid.Rows[1].Cells[0];
+                grid.Sort(grid.Columns[1], ListSortDirection.Descending);
+                grid.CurrentCell = grid.Rows[0].Cells[0];
                 応答(f => f.Name == "送信ﾌｧｲﾙ設定", dialog =>
                 {
                     Assert.Equal("/tmp/b.dat", 部品<TextBox>(dialog, "送信ファイルTB").Text);
@@ -81,13 +84,14 @@ namespace YmSendFile.Tests
         }
 
         [Fact]
-        public void 削除は確認にいいえなら残しはいなら削除して保存する()
+        public void 削除は並べ替えた一覧でも確認にいいえなら残しはいなら選択行を削除して保存する()
         {
             一覧作成(new[] { "/tmp/a.dat", "A.DAT", "8" }, new[] { "/tmp/b.dat", "B.DAT", "4,4" });
 
             起動(main =>
             {
                 DataGridView grid = 部品<DataGridView>(main, "dataGridView1");
+                grid.Sort(grid.Columns[1], ListSortDirection.Descending);
                 grid.CurrentCell = grid.Rows[0].Cells[0];
                 確認(text => Assert.Equal("指定レコードを削除してもいいですか？", text), DialogResult.No);
                 部品<Button>(main, "削除Btn").PerformClick();
@@ -96,7 +100,7 @@ namespace YmSendFile.Tests
                 確認(text => { }, DialogResult.Yes);
                 部品<Button>(main, "削除Btn").PerformClick();
             });
-            保存された一覧は(new[] { "/tmp/b.dat", "B.DAT", "4,4" });
+            保存された一覧は(new[] { "/tmp/a.dat", "A.DAT", "8" });
         }
 
         [Fact]
