@@ -623,9 +623,17 @@ namespace YmSendFile
                         field = SoFInfo.Field.Split(new Char[] { ',' });
                         SoFInfo.FldCount = field.Length;
                         RecSize = 0;
-                        for (Int32 FldCount = 0;
-                                FldCount < SoFInfo.FldCount; FldCount++) {
-                            RecSize = Convert.ToInt32(field[FldCount]) + RecSize;
+                        try {
+                            for (Int32 FldCount = 0;
+                                    FldCount < SoFInfo.FldCount; FldCount++) {
+                                RecSize = Convert.ToInt32(field[FldCount]) + RecSize;
+                            }
+                        } catch (Exception) {
+                            MessageBox.Show(
+                                "送信ファイル「" + SoFInfo.FilePath + "」のフィールド情報が正しくありません",
+                                this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            errBreak = 1;
+                            break;
                         }
                         FieldLength = RecSize + 2;  //	CR+LF=2
                         SoFInfo.RecSize = FieldLength;

@@ -54,12 +54,18 @@ namespace YmSendFile.Tests
         }
 
         [Fact]
-        public void 送信ファイルが無ければエラーを出して送信しない()
+        public void 送信ファイルが無いかフィールド情報が正しくなければエラーを出して送信しない()
         {
             string missing = Path.Combine(Folder, "NONE.DAT");
             一覧作成(new[] { missing, "NONE.DAT", "8" });
 
             Assert.Equal("送信ファイル「" + missing + "」がありません",
+                送信("/dev/ttyUSB0", comForm => Assert.Fail("ComForm が開きました")));
+
+            string dat = typeof(MainForm).Assembly.Location;
+            一覧作成(new[] { dat, "A.DAT", "" });
+
+            Assert.Equal("送信ファイル「" + dat + "」のフィールド情報が正しくありません",
                 送信("/dev/ttyUSB0", comForm => Assert.Fail("ComForm が開きました")));
         }
 
