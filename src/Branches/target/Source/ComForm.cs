@@ -285,7 +285,13 @@ namespace YmSendFile
         /// <returns>送信ﾌﾞﾛｯｸ(0:ﾍｯﾀﾞｰ, 1～:ﾃﾞｰﾀ)</returns>
         private List<byte[]> ブロック作成(SendFileInfo info)
         {
-            byte[] data = File.ReadAllBytes(info.FilePath);
+            byte[] data;
+            using (FileStream file = new FileStream(
+                info.FilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                data = new byte[file.Length];
+                file.Read(data, 0, data.Length);
+            }
             List<byte[]> block = new List<byte[]>();
             String heading = info.BhtFileName.PadRight(12);
             if (info.FldCount > 0)

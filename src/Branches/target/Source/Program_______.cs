@@ -600,7 +600,7 @@ namespace YmSendFile
                     SoFInfo.BhtFileExt = Path.GetExtension(bhtFileName);
                     try {
                         isFile = new FileStream(
-                            SoFInfo.FilePath, FileMode.Open);
+                            SoFInfo.FilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     } catch (Exception) {
                         MessageBox.Show(
                             "送信ファイル「" + SoFInfo.FilePath + "」がありません",

@@ -46,7 +46,11 @@ namespace YmSendFile.Tests
             foreach (string name in new[] { "MASTER.DAT", "PROG.PD4", "KANJI.FN3" }) File.Delete(Path.Combine(BhtDir, name));
             一覧作成(new[] { dat, "MASTER.DAT", "8,10,5" }, new[] { pd4, "PROG.PD4", "" }, new[] { fn3, "KANJI.FN3", "" });
 
-            Assert.Equal("全ての送信ファイルを送信しました", 送信("/dev/ttyUSB0"));
+            // 送信ﾌｧｲﾙを他のﾌﾟﾛｸﾞﾗﾑが開いていても送る
+            using (new FileStream(dat, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                Assert.Equal("全ての送信ファイルを送信しました", 送信("/dev/ttyUSB0"));
+            }
 
             Assert.Equal(File.ReadAllBytes(dat), File.ReadAllBytes(Path.Combine(BhtDir, "MASTER.DAT")));
             Assert.Equal(program.PadRight(256, '0'), File.ReadAllText(Path.Combine(BhtDir, "PROG.PD4")));
