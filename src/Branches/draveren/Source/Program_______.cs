@@ -396,7 +396,14 @@ namespace YmSendFile
                 {
                     DSet.ReadXml(XmlFile);
                 }
-                catch (Exception) { } 
+                catch (Exception)
+                {
+                    MessageBox.Show(
+                        "送信ファイル情報「" + xmlFile + "」を読み込めません",
+                        this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    this.Close();
+                    return;
+                }
             }
             if (DSet.Tables.Count < 1)
             {

@@ -12,7 +12,7 @@ namespace YmSendFile.Tests
     public class MainFormTests : 画面操作
     {
         [Fact]
-        public void 起動すると保存された一覧と通信ポートを表示する()
+        public void 起動すると保存された一覧と通信ポートを表示し_読めない一覧は上書きせずに終わる()
         {
             string port = SerialPort.GetPortNames().Last();
             using (RegistryKey regKey = Registry.CurrentUser.CreateSubKey(Key))
@@ -31,6 +31,14 @@ namespace YmSendFile.Tests
                 Assert.Equal(port, 部品<ComboBox>(main, "通信ﾎﾟｰﾄCB").Text);
                 Assert.Equal("115200", 部品<ComboBox>(main, "通信ｽﾋﾟｰﾄﾞCB").Text);
             });
+
+            // 途中で切れた送信ファイル情報.xml
+            string broken = File.ReadAllText(XmlFile).Substring(0, 150);
+            File.WriteAllText(XmlFile, broken);
+            string message = null;
+            起動(main => 確認(text => message = text, DialogResult.OK));
+            Assert.Equal("送信ファイル情報「" + XmlFile + "」を読み込めません", message);
+            Assert.Equal(broken, File.ReadAllText(XmlFile));
         }
 
         [Fact]

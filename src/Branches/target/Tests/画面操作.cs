@@ -55,7 +55,7 @@ namespace YmSendFile.Tests
             失敗 = null;
             Thread thread = new Thread(() =>
             {
-                応答(f => f.Name == "MainForm", main =>
+                応答(f => f.Name == "MainForm" && !f.IsDisposed, main =>
                 {
                     操作(main);
                     main.Close();
