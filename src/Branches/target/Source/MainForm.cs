@@ -389,9 +389,8 @@ namespace YmSendFile
 
             //	データテーブルの設定
             DSet = new DataSet();
-            String xmlFile = Path.Combine(this.ExeFolder, "送信ファイル情報.xml");
-            XmlFile = xmlFile;
-            if (File.Exists(xmlFile)) {
+            XmlFile = Path.Combine(this.ExeFolder, "送信ファイル情報.xml");
+            if (File.Exists(XmlFile)) {
                 try
                 {
                     DSet.ReadXml(XmlFile);
@@ -399,7 +398,7 @@ namespace YmSendFile
                 catch (Exception)
                 {
                     MessageBox.Show(
-                        "送信ファイル情報「" + xmlFile + "」を読み込めません",
+                        "送信ファイル情報「" + XmlFile + "」を読み込めません",
                         this.Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                     this.Close();
                     return;
@@ -408,9 +407,8 @@ namespace YmSendFile
             if (DSet.Tables.Count < 1)
             {
                 DSet.Tables.Add();
-                DataTable dtab = DSet.Tables[0];
-                DTable = dtab;
-                dtab.Columns.Add("送信ファイル");
+                DTable = DSet.Tables[0];
+                DTable.Columns.Add("送信ファイル");
                 DTable.Columns.Add("BHTファイル名");
                 DTable.Columns.Add("フィールド情報");
             }
@@ -422,9 +420,7 @@ namespace YmSendFile
             DSet.Prefix = "BhtData";
             dataGridView1.DataSource = DTable;
 
-            Int32 iRows = dataGridView1.RowCount;
-            Int32 iCols = dataGridView1.ColumnCount;
-            if (iCols > 2) {
+            if (dataGridView1.ColumnCount > 2) {
                 dataGridView1.Columns[0].Width = 152;
                 dataGridView1.Columns[1].Width = 110;
                 dataGridView1.Columns[2].Width = 120;
