@@ -584,23 +584,21 @@ namespace YmSendFile
         {
             if (DTable.Rows.Count >= 1) {
                 FileStream isFile = null;
-                SendFileInfo SoFInfo = new SendFileInfo();
+                SendFileInfo SoFInfo;
                 Queue<SendFileInfo> SoFInfoQu = new Queue<SendFileInfo>();
-                Int32 RecCount, RecSize, FieldLength;
+                Int32 RecSize;
                 string[] field;
                 int errBreak = 0;
                 string exFileType = ".PD4.FN3";
                 for (Int32 RecNum = 0; RecNum < DTable.Rows.Count; RecNum++) {
                     SoFInfo = new SendFileInfo();
-                    String sendFile = DTable.Rows[RecNum].ItemArray[0].ToString();
-                    SoFInfo.FilePath = sendFile;
-                    if (String.IsNullOrEmpty(Path.GetDirectoryName(sendFile))) {
+                    SoFInfo.FilePath = DTable.Rows[RecNum].ItemArray[0].ToString();
+                    if (String.IsNullOrEmpty(Path.GetDirectoryName(SoFInfo.FilePath))) {
                         // フルパスが無ければ実行ﾌｧｲﾙﾌｫﾙﾀﾞから取得する
                         SoFInfo.FilePath = Path.Combine(this.ExeFolder, SoFInfo.FilePath);
                     }
-                    String bhtFileName = DTable.Rows[RecNum].ItemArray[1].ToString();
-                    SoFInfo.BhtFileName = bhtFileName;
-                    SoFInfo.BhtFileExt = Path.GetExtension(bhtFileName);
+                    SoFInfo.BhtFileName = DTable.Rows[RecNum].ItemArray[1].ToString();
+                    SoFInfo.BhtFileExt = Path.GetExtension(SoFInfo.BhtFileName);
                     try {
                         isFile = new FileStream(
                             SoFInfo.FilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
@@ -638,10 +636,8 @@ namespace YmSendFile
                             errBreak = 1;
                             break;
                         }
-                        FieldLength = RecSize + 2;  //	CR+LF=2
-                        SoFInfo.RecSize = FieldLength;
-                        RecCount = SoFInfo.FileSize / FieldLength;
-                        SoFInfo.RecCount = RecCount;
+                        SoFInfo.RecSize = RecSize + 2;  //	CR+LF=2
+                        SoFInfo.RecCount = SoFInfo.FileSize / SoFInfo.RecSize;
                     } else {
                         SoFInfo.Field = "";
                         SoFInfo.FldCount = 0;
