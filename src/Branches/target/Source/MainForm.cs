@@ -625,9 +625,9 @@ namespace YmSendFile
                         SoFInfo.FldCount = field.Length;
                         RecSize = 0;
                         try {
-                            for (Int32 FldCount = 0;
-                                    FldCount < SoFInfo.FldCount; FldCount++) {
-                                RecSize = Convert.ToInt32(field[FldCount]) + RecSize;
+                            for (Int32 FldNum = 0;
+                                    FldNum < SoFInfo.FldCount; FldNum++) {
+                                RecSize = Convert.ToInt32(field[FldNum]) + RecSize;
                             }
                         } catch (Exception) {
                             MessageBox.Show(
