@@ -48,7 +48,7 @@ class BhtStub
             }
             else if (c == STX)
             {
-                byte[] text = Block();
+                byte[] text = Block(name != null ? size : 0);
                 bool ok = name != null && text.Length == size && texts.Count < count;
                 if (ok) texts.Add(text);
                 Answer(ok ? ACK : NAK);
@@ -69,10 +69,11 @@ class BhtStub
         }
     }
 
-    static byte[] Block()
+    // a text may hold any byte, ETX too: the first `length` bytes are taken as they come
+    static byte[] Block(int length = 0)
     {
         var block = new MemoryStream();
-        for (int c; (c = input.ReadByte()) >= 0 && c != ETX; ) block.WriteByte((byte)c);
+        for (int c; (c = input.ReadByte()) >= 0 && (block.Length < length || c != ETX); ) block.WriteByte((byte)c);
         return block.ToArray();
     }
 
